@@ -46,7 +46,6 @@ namespace AutoUpdate
                 //carico nel settings il file di configurazione
                 TextReader reader = new StreamReader(PATH_updateCfgfile);
                 SystemClass.SETTINGS = (AutoUpdate.Models.UpdateConfig)serializer.Deserialize(reader);
-                SystemClass.SETTINGS.URL_Update = String.IsNullOrEmpty(REMOTE_UPDATE_URL) ? SystemClass.SETTINGS.URL_Update : REMOTE_UPDATE_URL;
                 reader.Close();
             }
             else
@@ -55,6 +54,7 @@ namespace AutoUpdate
                 serializer.Serialize(writer, SystemClass.SETTINGS);
                 writer.Close();
             }
+            SystemClass.SETTINGS.URL_Update = String.IsNullOrEmpty(REMOTE_UPDATE_URL) ? SystemClass.SETTINGS.URL_Update : REMOTE_UPDATE_URL;
         }
         #endregion
         private void KillProcessMain()
@@ -134,7 +134,7 @@ namespace AutoUpdate
             //Processing Folders
             foreach (SyncReleaseModel fld in rfolder.folders)
             {
-                String fpath = isRoot ? path : path + "\\" + fld.folder_name;
+                String fpath = isRoot ? path : path + "\\" + rfolder.folder_name;
                 SyncReleaseModel c_folder = cache.folders.Where(x => x.folder_name.Equals(fld.folder_name)).FirstOrDefault();
                 List<Object> reps = checkForReleaseUpdate(fld, fpath, c_folder);
                 if (reps != null && reps.Count > 0)
