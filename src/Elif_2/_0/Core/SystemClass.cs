@@ -15,11 +15,11 @@ namespace Elif_2._0.Core
         const string PATH_updateCfgfile = "UpdateConfig.xml";
         /// <summary>
         /// Instance the kill and update-config helpers read; LoadSettingsUpdate replaces it, and
-        /// the public SETTINGS property is a separate value that is never assigned from it.
+        /// the public SETTINGS property reads and sets it.
         /// </summary>
         private static AutoUpdate.Models.UpdateConfig settings = new  AutoUpdate.Models.UpdateConfig();
 
-        public static AutoUpdate.Models.UpdateConfig SETTINGS { get; set; }
+        public static AutoUpdate.Models.UpdateConfig SETTINGS { get => settings; set => settings = value; }
         public static string TEMPLATE_PATH => "Templates\\";
         public static string EXCEL_SALES_TEMPLATE_PATH => TEMPLATE_PATH + "SalesBookTmpl.xlsx";
         public static string EXCEL_SALES_KOSOVA_TEMPLATE_PATH => TEMPLATE_PATH + "SalesBookTemplKosova.xlsx";
@@ -320,8 +320,8 @@ namespace Elif_2._0.Core
 
         public static void SaveReleaseSynCache(List<AutoUpdate.Models.SyncReleaseModel> cache)
         {
-            // Overwrites the cache file; throws if localData does not exist, since CheckDirectory
-            // is not called here.
+            // Overwrites the cache file, creating localData first when it is missing.
+            CheckDirectory();
             using (System.IO.TextWriter textWriter = new System.IO.StreamWriter(PATH_SYNC_REPORTS_CACHE))
             {
                 System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(List<AutoUpdate.Models.SyncReleaseModel>));
@@ -635,8 +635,8 @@ namespace Elif_2._0.Core
                     Replace("Tab", "").
                     Replace(" ", "");
 
-                // The cleaned code is discarded and the buffer reset, so no barcode value leaves
-                // this handler.
+                // The cleaned code goes to the listeners before the buffer is reset.
+                BarcodeRead?.Invoke(this, BarCodeStr);
                 BarCodeStr = "";
             };
         }
@@ -648,6 +648,11 @@ namespace Elif_2._0.Core
         private System.Windows.Threading.DispatcherTimer timerCleaner = new System.Windows.Threading.DispatcherTimer();
 
         private string BarCodeStr = "";//строка просто
+
+        /// <summary>
+        /// Raised with the cleaned code of each scan.
+        /// </summary>
+        public event EventHandler<string> BarcodeRead;
 
         public void ReadBarcode(System.Windows.Input.Key key)
         {
