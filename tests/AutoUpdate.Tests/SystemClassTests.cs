@@ -165,17 +165,10 @@ bpvKqZkCIQD8n7USuuhVm7WOOC629SmImMBtFFN1Ydok3MW5NHR/rQ==
         public void Windows_version_is_read_from_the_registry()
         {
             const String keyName = @"SOFTWARE\Wow6432Node\Microsoft\Windows NT\CurrentVersion";
-            // The first part of the key that is missing is removed again afterwards.
-            String created = null;
-            String[] parts = keyName.Split('\\');
-            for (int i = 1; i <= parts.Length && created == null; i++)
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(String.Join("\\", parts, 0, i)))
-                {
-                    if (key == null)
-                        created = String.Join("\\", parts, 0, i);
-                }
-            }
+            // Wow6432Node is removed again when the test made it.
+            Boolean created;
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node"))
+                created = key == null;
             Object previous;
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyName))
             {
@@ -189,9 +182,12 @@ bpvKqZkCIQD8n7USuuhVm7WOOC629SmImMBtFFN1Ydok3MW5NHR/rQ==
             }
             finally
             {
-                if (created != null)
-                    Registry.LocalMachine.DeleteSubKeyTree(created);
+                if (created)
+                {
+                    Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Wow6432Node");
+                }
                 else
+                {
                     using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyName))
                     {
                         if (previous != null)
@@ -199,6 +195,7 @@ bpvKqZkCIQD8n7USuuhVm7WOOC629SmImMBtFFN1Ydok3MW5NHR/rQ==
                         else
                             key.DeleteValue("ProductName");
                     }
+                }
             }
         }
     }
