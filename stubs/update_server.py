@@ -33,10 +33,7 @@ def release_tree(folder, parts, base_url):
 class Handler(http.server.SimpleHTTPRequestHandler):
     def do_POST(self):
         length = int(self.headers.get("Content-Length") or 0)
-        try:
-            request = json.loads(self.rfile.read(length) or b"{}")
-        except ValueError:
-            request = {}
+        request = json.loads(self.rfile.read(length) or b"{}")
         if self.path.rstrip("/").endswith("/guestservice") and request.get("action") == "syncrelease":
             base_url = "http://127.0.0.1:%d/" % self.server.server_address[1]
             reply = {"hasErrors": False, "body": [release_tree(self.directory, [], base_url)]}
