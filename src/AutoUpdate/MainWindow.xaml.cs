@@ -44,9 +44,11 @@ namespace AutoUpdate
             if (System.IO.File.Exists(PATH_updateCfgfile))
             {
                 //carico nel settings il file di configurazione
-                TextReader reader = new StreamReader(PATH_updateCfgfile);
-                SystemClass.SETTINGS = (AutoUpdate.Models.UpdateConfig)serializer.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(PATH_updateCfgfile))
+                {
+                    SystemClass.SETTINGS = (AutoUpdate.Models.UpdateConfig)serializer.Deserialize(reader);
+                    reader.Close();
+                }
             }
             else
             {

@@ -40,6 +40,7 @@ bpvKqZkCIQD8n7USuuhVm7WOOC629SmImMBtFFN1Ydok3MW5NHR/rQ==
                 SystemClass.SETTINGS = new UpdateConfig();
                 SystemClass.LoadSettingsUpdate();
                 Assert.Contains(new UpdateConfig().URL_Update, File.ReadAllText("UpdateConfig.xml"));
+                Assert.Contains("<URL_Update>https://", File.ReadAllText("UpdateConfig.xml"));
 
                 File.WriteAllText("UpdateConfig.xml", File.ReadAllText("UpdateConfig.xml").Replace("<Process_ToKill>Elif 2.0<", "<Process_ToKill>Other<"));
                 SystemClass.LoadSettingsUpdate();

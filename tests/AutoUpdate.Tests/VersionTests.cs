@@ -35,6 +35,7 @@ namespace AutoUpdate.Tests
             Assert.Equal(VersionModel.VERSION_COMPARE.GREATER, local.Compare(new VersionModel { Major = 2, Minor = 4, Build = 0 }));
             Assert.Equal(VersionModel.VERSION_COMPARE.LOWER, local.Compare(new VersionModel { Major = 2, Minor = 3, Build = 3 }));
             Assert.Equal(VersionModel.VERSION_COMPARE.LOWER, local.Compare(new VersionModel { Major = 1, Minor = 9, Build = 9 }));
+            Assert.Equal(VersionModel.VERSION_COMPARE.GREATER, local.Compare(new VersionModel { Major = 2, Minor = 3, Build = 4, Revision = 1 }));
             Assert.Equal(VersionModel.VERSION_COMPARE.EQUAL, local.Compare(new VersionModel { Major = 2, Minor = 3, Build = 4 }));
         }
 

@@ -122,6 +122,9 @@ namespace UpdateManager.Models
 
             if (versionToCompare.Build > this.Build) return VERSION_COMPARE.GREATER;
             if (versionToCompare.Build < this.Build) return VERSION_COMPARE.LOWER;
+
+            if (versionToCompare.Revision > this.Revision) return VERSION_COMPARE.GREATER;
+            if (versionToCompare.Revision < this.Revision) return VERSION_COMPARE.LOWER;
             #endregion
             return VERSION_COMPARE.EQUAL;
         }

@@ -197,9 +197,9 @@ namespace Elif_2._0.Core
                 {
                     toRet.Clear();
                     System.Security.Cryptography.X509Certificates.X509Store backstore = new System.Security.Cryptography.X509Certificates.X509Store(System.Security.Cryptography.X509Certificates.StoreName.TrustedPublisher, System.Security.Cryptography.X509Certificates.StoreLocation.LocalMachine);
-                    // Opening LocalMachine for ReadWrite needs administrator rights; failure lands
+                    // Opened read-only, so no administrator rights are needed; a missing store lands
                     // in the catch and returns null rather than an empty list.
-                    backstore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadWrite | System.Security.Cryptography.X509Certificates.OpenFlags.OpenExistingOnly);
+                    backstore.Open(System.Security.Cryptography.X509Certificates.OpenFlags.ReadOnly | System.Security.Cryptography.X509Certificates.OpenFlags.OpenExistingOnly);
                     foreach (System.Security.Cryptography.X509Certificates.X509Certificate2 cert in backstore.Certificates)
                     {
                         toRet.Add(cert);
@@ -361,11 +361,12 @@ namespace Elif_2._0.Core
             System.Xml.Serialization.XmlSerializer xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(AutoUpdate.Models.UpdateConfig));
             if (System.IO.File.Exists(PATH_updateCfgfile))
             {
-                // The reader is not disposed if Deserialize throws, leaving the file locked until
-                // collection.
-                System.IO.TextReader textReader = new System.IO.StreamReader(PATH_updateCfgfile);
-                SystemClass.settings = (AutoUpdate.Models.UpdateConfig)xmlSerializer.Deserialize(textReader);
-                textReader.Close();
+                // Disposed even when Deserialize throws, so the file is not left locked.
+                using (System.IO.TextReader textReader = new System.IO.StreamReader(PATH_updateCfgfile))
+                {
+                    SystemClass.settings = (AutoUpdate.Models.UpdateConfig)xmlSerializer.Deserialize(textReader);
+                    textReader.Close();
+                }
             }
             else
             {
