@@ -31,7 +31,7 @@ namespace AutoUpdate
         public MainWindow()
         {
             InitializeComponent();
-            SystemClass.SETTINGS = new AutoUpdate.Models.UpdateConfig();
+            SystemClass.SETTINGS = new UpdateConfig();
             REMOTE_UPDATE_URL = App.args.Length>0?App.args[0]:"";
             LoadSettings();
             CheckForUpdates();
@@ -40,13 +40,13 @@ namespace AutoUpdate
         #region settings
         private void LoadSettings()
         {
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(AutoUpdate.Models.UpdateConfig));
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof(UpdateConfig));
             if (System.IO.File.Exists(PATH_updateCfgfile))
             {
                 //carico nel settings il file di configurazione
                 using (TextReader reader = new StreamReader(PATH_updateCfgfile))
                 {
-                    SystemClass.SETTINGS = (AutoUpdate.Models.UpdateConfig)serializer.Deserialize(reader);
+                    SystemClass.SETTINGS = (UpdateConfig)serializer.Deserialize(reader);
                     reader.Close();
                 }
             }
@@ -107,13 +107,13 @@ namespace AutoUpdate
                     
                     try
                     {
-                        string fpath = (string)((dynamic)reps[i]).fpath;
+                        string fpath = ((dynamic)reps[i]).fpath;
                         string dpath = String.Format("{0}\\{1}", ((dynamic)reps[i]).dpath, Path.GetFileName(fpath));
                         dpath = HttpUtility.UrlDecode(dpath);
                         ReportLabel("Update " + Path.GetFileName(dpath));
                         client.DownloadFile(fpath, dpath);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
 
                         continue;
