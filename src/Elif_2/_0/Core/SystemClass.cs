@@ -258,7 +258,7 @@ namespace Elif_2._0.Core
             var files = string.IsNullOrEmpty(script_name) ? System.IO.Directory.GetFiles(APP_PATH) : Array.Empty<string>();
             // The check is a non-empty string: either the found rustdesk executable name or the
             // given script name.
-            if (!string.IsNullOrEmpty(string.IsNullOrEmpty(script_name) ? files.Where(x => $"{System.IO.Path.GetFileName(x)}".StartsWith("rustdesk") && $"{System.IO.Path.GetFileName(x)}".EndsWith(".exe")).FirstOrDefault() : script_name))
+            if (!string.IsNullOrEmpty(string.IsNullOrEmpty(script_name) ? files.Where(x => System.IO.Path.GetFileName(x).StartsWith("rustdesk") && System.IO.Path.GetFileName(x).EndsWith(".exe")).FirstOrDefault() : script_name))
             {
                 try
                 {
@@ -498,7 +498,7 @@ namespace Elif_2._0.Core
             // CurrentVersion.
             if (!System.IO.File.Exists(version_filePath)) return new UpdateManager.Models.VersionModel();
             // Returns the cached model unless a reload is forced.
-            if(!reload && !(CurrentVersion == null)) { return CurrentVersion; }
+            if(!reload && CurrentVersion != null) { return CurrentVersion; }
             try
             {
                 CurrentVersion = Newtonsoft.Json.JsonConvert.DeserializeObject<UpdateManager.Models.VersionModel>(System.IO.File.ReadAllText(version_filePath));
